@@ -44,17 +44,20 @@ namespace QuaneBex.Services
             catch (Exception ex)
             {
                 Console.WriteLine("Error reading appsettings.json: " + ex.Message);
+                _current = new AppSettings();
             }
 
-            // A missing or unreadable file, or one whose JSON is null, is replaced with defaults
-            // that are written back at once.
+            // A missing file, or one whose JSON is null, is replaced with defaults that are written
+            // back at once. An unreadable file is left for the user to mend; the defaults serve
+            // until then.
             if (_current == null)
             {
                 _current = new AppSettings();
                 SaveSettings();
             }
         }
-        public static void SaveSettings()
+        /// <summary>False when the file could not be written.</summary>
+        public static bool SaveSettings()
         {
             try
             {
@@ -65,11 +68,12 @@ namespace QuaneBex.Services
                 };
                 var json = JsonSerializer.Serialize(_current, options);
                 File.WriteAllText(ConfigPath, json);
+                return true;
             }
             catch (Exception ex)
             {
-                // Write errors are only logged; callers are not told the save failed.
                 Console.WriteLine("Error writing appsettings.json: " + ex.Message);
+                return false;
             }
         }
     }

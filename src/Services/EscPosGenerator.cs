@@ -117,7 +117,7 @@ namespace QuaneBex.Services
             if (order.discount_amount > 0) WriteLine($"الخصم: {order.discount_amount:N0} ر.ي");
             if (order.tax_amount > 0) WriteLine($"الضريبة: {order.tax_amount:N0} ر.ي");
             WriteBytes(TEXT_DOUBLE_HEIGHT);
-            WriteLine($"الصافي المطلوب: {order.total_amount:N0} ر.ي");
+            WriteLine($"الصافي المطلوب: {order.total_amount - order.discount_amount + order.tax_amount:N0} ر.ي");
             WriteBytes(TEXT_NORMAL);
             WriteBytes(BOLD_OFF);
 

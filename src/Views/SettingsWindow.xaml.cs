@@ -217,7 +217,7 @@ namespace QuaneBex.Views
 
             // The kitchen list is rebuilt from the rows on each save, so its order follows the
             // screen and each Id is carried over unchanged.
-            cfg.KitchenPrinters.Clear();
+            cfg.KitchenPrinters = new();
             foreach (var vm in _kitchenPrinters)
             {
                 // Splits on both the Latin comma and the Arabic comma, trims each part and drops
@@ -234,7 +234,12 @@ namespace QuaneBex.Views
                 });
             }
 
-            ConfigManager.SaveSettings();
+            if (!ConfigManager.SaveSettings())
+            {
+                TxtStatusMsg.Text = "تعذر حفظ الإعدادات ❌";
+                MessageBox.Show("تعذر حفظ ملف الإعدادات appsettings.json. تأكد من صلاحية الكتابة في مجلد البرنامج.", "خطأ في الحفظ", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             SettingsChanged = true;
             TxtStatusMsg.Text = "تم حفظ الإعدادات وتطبيقها بنجاح! ✅";
             MessageBox.Show("تم حفظ الإعدادات وتطبيقها بنجاح!", "حفظ الإعدادات", MessageBoxButton.OK, MessageBoxImage.Information);

@@ -17,7 +17,7 @@ public class ConfigManagerTests
     [Theory]
     [InlineData(null)]
     [InlineData("{ not json")]
-    public void MissingOrUnreadableFileGivesDefaultsWrittenBack(string? fileText)
+    public void MissingFileGivesDefaultsWrittenBackAndUnreadableOneIsKept(string? fileText)
     {
         File.Delete(ConfigPath);
         if (fileText != null) File.WriteAllText(ConfigPath, fileText);
@@ -30,7 +30,10 @@ public class ConfigManagerTests
         Assert.True(cfg.IsKioskMode);
         Assert.Equal("1234", cfg.ManagerPin);
         Assert.Equal(new[] { "المطبخ", "البار" }, cfg.KitchenPrinters.Select(p => p.Name));
-        Assert.Equal(JsonSerializer.Serialize(cfg), JsonSerializer.Serialize(JsonSerializer.Deserialize<AppSettings>(File.ReadAllText(ConfigPath))));
+        if (fileText == null)
+            Assert.Equal(JsonSerializer.Serialize(cfg), JsonSerializer.Serialize(JsonSerializer.Deserialize<AppSettings>(File.ReadAllText(ConfigPath))));
+        else
+            Assert.Equal(fileText, File.ReadAllText(ConfigPath));
     }
 
     [Fact]
@@ -46,7 +49,7 @@ public class ConfigManagerTests
         {
             new KitchenPrinterConfig { Id = 7, Name = "المشويات", IpAddress = "127.0.0.1", Port = 9101, IsEnabled = false, TargetCategories = { "مشويات", "Grill" } }
         };
-        ConfigManager.SaveSettings();
+        Assert.True(ConfigManager.SaveSettings());
         Restart();
 
         var loaded = ConfigManager.Current;
@@ -54,5 +57,11 @@ public class ConfigManagerTests
         Assert.NotSame(cfg, loaded);
         Assert.Equal(JsonSerializer.Serialize(cfg), JsonSerializer.Serialize(loaded));
         Assert.Contains("\"المشويات\"", File.ReadAllText(ConfigPath));
+
+        // A file that cannot be written is reported, not taken as saved.
+        File.Delete(ConfigPath);
+        Directory.CreateDirectory(ConfigPath);
+        try { Assert.False(ConfigManager.SaveSettings()); }
+        finally { Directory.Delete(ConfigPath); }
     }
 }

@@ -11,6 +11,7 @@ public class OrderPrintDispatcherTests
     private const string PrintOrder = """
         {"type": "print_order", "open_drawer": true, "order": {
           "daily_order_number": 12, "invoice_number": "INV-1", "order_type": "سفري", "total_amount": 4500,
+          "discount_amount": 500, "tax_amount": 250,
           "items": [
             {"name": "شاورما", "category": "grill", "quantity": 2, "unit_price": 1500, "total_price": 3000},
             {"name": "عصير ليمون", "category": "Drinks", "quantity": 1, "unit_price": 1500, "total_price": 1500}]}}
@@ -56,6 +57,7 @@ public class OrderPrintDispatcherTests
         Assert.Equal(new byte[] { 0x1B, 0x40 }.Concat(TestPrinters.DrawerKick), receipt.Take(7));
         Assert.Contains("شاورما", TestPrinters.Text(receipt));
         Assert.Contains("عصير ليمون", TestPrinters.Text(receipt));
+        Assert.Contains($"الصافي المطلوب: {4250m:N0} ر.ي", TestPrinters.Text(receipt));
 
         var kitchenTicket = TestPrinters.Text(await TestPrinters.ReceiveAsync(kitchen));
         Assert.Contains("*** المطبخ ***", kitchenTicket);
