@@ -11,7 +11,7 @@ namespace QuaneBex.Services
     public class RawPrinterHelper
     {
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-        private class DOCINFO
+        private class DOC_INFO_1
         {
             public string pDocName = "QuaneBex POS";
             public string? pOutputFile;
@@ -33,7 +33,7 @@ namespace QuaneBex.Services
         private static extern bool OpenPrinter(string pPrinterName, out IntPtr phPrinter, IntPtr pDefault);
 
         [DllImport("winspool.drv", EntryPoint = "StartDocPrinterW", SetLastError = true, CharSet = CharSet.Unicode)]
-        private static extern int StartDocPrinter(IntPtr hPrinter, int level, [In] DOCINFO di);
+        private static extern int StartDocPrinter(IntPtr hPrinter, int level, [In] DOC_INFO_1 di);
 
         [DllImport("winspool.drv", SetLastError = true)]
         private static extern bool StartPagePrinter(IntPtr hPrinter);
@@ -73,7 +73,7 @@ namespace QuaneBex.Services
             int written = 0;
             try
             {
-                if (StartDocPrinter(hPrinter, 1, new DOCINFO()) > 0)
+                if (StartDocPrinter(hPrinter, 1, new DOC_INFO_1()) > 0)
                 {
                     if (StartPagePrinter(hPrinter))
                     {
